@@ -1,0 +1,26 @@
+using System;
+using System.Net;
+using System.Runtime.CompilerServices;
+
+namespace RSS_čtečka.Třídy;
+
+public class NastaveníSynchronizace : ICloneable
+{
+	public string Server { get; set; }
+
+	public NetworkCredential PřihlašovacíÚdaje { get; set; }
+
+	public string Složka { get; set; }
+
+	public bool PasivníRežim { get; set; }
+
+	object ICloneable.Clone()
+	{
+		return Clone();
+	}
+
+	public NastaveníSynchronizace Clone()
+	{
+		return (NastaveníSynchronizace)MemberwiseClone();
+	}
+}
