@@ -117,7 +117,7 @@ namespace RSS_čtečka.Okna
 
                     //Nahrání nastavení
                     ZapišStav("Nahrávám nastavení programu...");
-                    try { NahrajSoubor(Nastavení.JménoSouboru); }
+                    try { NahrajSoubor(Třídy.Nastavení.JménoSouboru); }
                     catch (Exception e) { chyby.Add(e.Message); chyby.Add("Nahrání nastavení programu se nezdařilo."); }
                     vlákno.ReportProgress(postupVProcentech * číslo); číslo++;
 
@@ -275,10 +275,10 @@ namespace RSS_čtečka.Okna
                         ZapišStav("Stahuji nastavení programu...");
                         try
                         {
-                            using (var reakce = StáhniSoubor(Nastavení.JménoSouboru))
+                            using (var reakce = StáhniSoubor(Třídy.Nastavení.JménoSouboru))
                             using (var proud = reakce.GetResponseStream())
                             {
-                                try { UložSoubor(Nastavení.JménoSouboru, proud); }
+                                try { UložSoubor(Třídy.Nastavení.JménoSouboru, proud); }
                                 catch (Exception e) { chyby.Add(e.Message); chyby.Add("Uložení nastavení programu se nezdařilo."); }
                             }
                         } catch (Exception e) { chyby.Add(e.Message); chyby.Add("Stažení nastavení programu se nezdařilo."); }

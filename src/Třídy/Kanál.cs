@@ -275,9 +275,9 @@ namespace RSS_čtečka.Třídy {
             } else if (xml.IsStartElement("feed")) {
                 typ = TypKanálu.Atom;
             }
-            // This relies on typ still being Neznámý (the default value) when neither root element
+            // This relies on typ still being Nenastaveno (the default value) when neither root element
             // matched, since typ is never reset here.
-            if (typ == TypKanálu.Neznámý) {
+            if (typ == TypKanálu.Nenastaveno) {
                 throw new ApplicationException("Typ kanálu nebylo možné zjistit.");
             }
         }
