@@ -244,7 +244,8 @@ namespace RSS_čtečka.Třídy {
                             try {
                                 favicon = new BitmapImage();
                                 favicon.BeginInit();
-                                // The stream is at its end after CopyTo and is not rewound here.
+                                // The stream is at its end after CopyTo, so it is rewound first.
+                                ms.Position = 0;
                                 favicon.StreamSource = ms;
                                 favicon.CacheOption = BitmapCacheOption.OnLoad;
                                 favicon.EndInit();
@@ -669,6 +670,7 @@ namespace RSS_čtečka.Třídy {
                 // A file without a Kanal element returns null instead of a channel.
                 if (xml.ReadToFollowing("Kanal")) {
                     // Pokud to vydá výjimku, tak je formát kanálu starý/nebo prázdný
+                    verzeSouboru = xml.GetAttribute("Verze");
                     adresaKanálu = xml.GetAttribute("Adresa");
                     titulekKanálu = xml.GetAttribute("Titulek");
                     web = xml.GetAttribute("Web");

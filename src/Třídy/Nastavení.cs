@@ -320,58 +320,58 @@ internal class Nastavení : ICloneable
 	{
 		Nastavení nastavení = new Nastavení();
 		string sekce = "StartAplikace";
-		nastavení.Start_AktualizaceKanálů = Přečti(sekce, "") != bool.FalseString;
+		nastavení.Start_AktualizaceKanálů = Přečti(sekce, "AktualizaceKanálů") != bool.FalseString;
 		nastavení.Start_AutoStart = nastavení.klíč.GetValue("RSS ctecka") != null;
-		nastavení.Start_KontrolaAktualizací = Přečti(sekce, "") != bool.FalseString;
-		nastavení.Start_MiniAutoStart = Přečti(sekce, "") != bool.FalseString;
-		nastavení.Start_MiniNormalStart = Přečti(sekce, "") == bool.TrueString;
+		nastavení.Start_KontrolaAktualizací = Přečti(sekce, "KontrolaAktualizací") != bool.FalseString;
+		nastavení.Start_MiniAutoStart = Přečti(sekce, "MiniAutoStart") != bool.FalseString;
+		nastavení.Start_MiniNormalStart = Přečti(sekce, "MiniNormalStart") == bool.TrueString;
 		sekce = "Okno";
-		nastavení.Okno_MiniKlikKřížek = Přečti(sekce, "") != bool.FalseString;
-		nastavení.Okno_MiniKlikMini = Přečti(sekce, "") == bool.TrueString;
-		nastavení.Okno_UkládáníRozložení = Přečti(sekce, "") == bool.TrueString;
-		nastavení.Okno_UkládáníRozměrů = Přečti(sekce, "") == bool.TrueString;
+		nastavení.Okno_MiniKlikKřížek = Přečti(sekce, "MiniKlikKřížek") != bool.FalseString;
+		nastavení.Okno_MiniKlikMini = Přečti(sekce, "MiniKlikMini") == bool.TrueString;
+		nastavení.Okno_UkládáníRozložení = Přečti(sekce, "UkládáníRozložení") == bool.TrueString;
+		nastavení.Okno_UkládáníRozměrů = Přečti(sekce, "UkládáníRozměrů") == bool.TrueString;
 		sekce = "Rozměry";
-		nastavení.Rozměry_OknoMaximalizováno = Přečti(sekce, "") == bool.TrueString;
-		if (short.TryParse(Přečti(sekce, ""), out var číslo))
+		nastavení.Rozměry_OknoMaximalizováno = Přečti(sekce, "OknoMaximalizováno") == bool.TrueString;
+		if (short.TryParse(Přečti(sekce, "ŠířkaOkna"), out var číslo))
 		{
 			nastavení.Rozměry_ŠířkaOkna = číslo;
 		}
-		if (short.TryParse(Přečti(sekce, ""), out číslo))
+		if (short.TryParse(Přečti(sekce, "VýškaOkna"), out číslo))
 		{
 			nastavení.Rozměry_VýškaOkna = číslo;
 		}
 		sekce = "Rozložení";
-		if (short.TryParse(Přečti(sekce, ""), out číslo))
+		if (short.TryParse(Přečti(sekce, "ŘádekPoložka"), out číslo))
 		{
 			nastavení.Rozložení_ŘádekPoložka = číslo;
 		}
-		if (short.TryParse(Přečti(sekce, ""), out číslo))
+		if (short.TryParse(Přečti(sekce, "ŘádekPoložky"), out číslo))
 		{
 			nastavení.Rozložení_ŘádekPoložky = číslo;
 		}
-		if (short.TryParse(Přečti(sekce, ""), out číslo))
+		if (short.TryParse(Přečti(sekce, "SloupecKanály"), out číslo))
 		{
 			nastavení.Rozložení_SloupecKanály = číslo;
 		}
-		if (short.TryParse(Přečti(sekce, ""), out číslo))
+		if (short.TryParse(Přečti(sekce, "SloupecPoložky"), out číslo))
 		{
 			nastavení.Rozložení_SloupecPoložky = číslo;
 		}
 		sekce = "Kanály";
-		nastavení.Kanály_AutoAktualizace = Přečti(sekce, "") != bool.FalseString;
-		if (byte.TryParse(Přečti(sekce, ""), out var bajt))
+		nastavení.Kanály_AutoAktualizace = Přečti(sekce, "AutoAktualizace") != bool.FalseString;
+		if (byte.TryParse(Přečti(sekce, "IntervalHod"), out var bajt))
 		{
 			nastavení.Kanály_IntervalHod = bajt;
 		}
-		if (byte.TryParse(Přečti(sekce, ""), out bajt))
+		if (byte.TryParse(Přečti(sekce, "IntervalMin"), out bajt))
 		{
 			nastavení.Kanály_IntervalMin = bajt;
 		}
-		if (byte.TryParse(Přečti(sekce, ""), out bajt))
+		if (byte.TryParse(Přečti(sekce, "Timeout"), out bajt))
 		{
 			nastavení.Kanály_Timeout = bajt;
 		}
-		if (TimeSpan.TryParse(Přečti(sekce, ""), out var čas))
+		if (TimeSpan.TryParse(Přečti(sekce, "ČasStaréPoložky"), out var čas))
 		{
 			nastavení.Kanály_ČasStaréPoložky = čas;
 		}
@@ -385,15 +385,15 @@ internal class Nastavení : ICloneable
 		}
 		nastavení.Kanály_ČasStaréPoložky = new TimeSpan(nastavení.Kanály_ČasStaréPoložky.Days, nastavení.Kanály_ČasStaréPoložky.Hours, 0, 0);
 		sekce = "Menu";
-		nastavení.Menu_SkrytéPoložky = Přečti(sekce, "") == bool.TrueString;
+		nastavení.Menu_SkrytéPoložky = Přečti(sekce, "SkrytéPoložky") == bool.TrueString;
 		sekce = "Vyhledávání";
-		nastavení.Vyhledávání_VelikostPísmen = Přečti(sekce, "") != bool.FalseString;
-		nastavení.Vyhledávání_RegulárníVýrazy = Přečti(sekce, "") == bool.TrueString;
-		nastavení.Vyhledávání_ZobrazenéPoložky = Přečti(sekce, "") != bool.FalseString;
-		nastavení.Vyhledávání_VšechnyPoložky = Přečti(sekce, "") == bool.TrueString;
-		nastavení.Vyhledávání_Autor = Přečti(sekce, "") != bool.FalseString;
-		nastavení.Vyhledávání_Popis = Přečti(sekce, "") != bool.FalseString;
-		nastavení.Vyhledávání_Titulek = Přečti(sekce, "") != bool.FalseString;
+		nastavení.Vyhledávání_VelikostPísmen = Přečti(sekce, "VelikostPísmen") != bool.FalseString;
+		nastavení.Vyhledávání_RegulárníVýrazy = Přečti(sekce, "RegulárníVýrazy") == bool.TrueString;
+		nastavení.Vyhledávání_ZobrazenéPoložky = Přečti(sekce, "ZobrazenéPoložky") != bool.FalseString;
+		nastavení.Vyhledávání_VšechnyPoložky = Přečti(sekce, "VšechnyPoložky") == bool.TrueString;
+		nastavení.Vyhledávání_Autor = Přečti(sekce, "Autor") != bool.FalseString;
+		nastavení.Vyhledávání_Popis = Přečti(sekce, "Popis") != bool.FalseString;
+		nastavení.Vyhledávání_Titulek = Přečti(sekce, "Titulek") != bool.FalseString;
 		if ((nastavení.Vyhledávání_ZobrazenéPoložky && nastavení.Vyhledávání_VšechnyPoložky) || (!nastavení.Vyhledávání_ZobrazenéPoložky && !nastavení.Vyhledávání_VšechnyPoložky))
 		{
 			nastavení.Vyhledávání_ZobrazenéPoložky = true;
@@ -406,13 +406,13 @@ internal class Nastavení : ICloneable
 			nastavení.Vyhledávání_Titulek = true;
 		}
 		sekce = "Synchronizace";
-		nastavení.Synchronizace_Synchronizovat = Přečti(sekce, "") == bool.TrueString;
+		nastavení.Synchronizace_Synchronizovat = Přečti(sekce, "Synchronizovat") == bool.TrueString;
 		nastavení.Synchronizace_Nastavení = new NastaveníSynchronizace();
-		nastavení.Synchronizace_Nastavení.Server = Přečti(sekce, "");
+		nastavení.Synchronizace_Nastavení.Server = Přečti(sekce, "Server");
 		nastavení.Synchronizace_Nastavení.PřihlašovacíÚdaje = new NetworkCredential();
 		nastavení.Synchronizace_Nastavení.PřihlašovacíÚdaje.Domain = "";
-		nastavení.Synchronizace_Nastavení.PřihlašovacíÚdaje.UserName = Přečti(sekce, "");
-		string heslo = Přečti(sekce, "");
+		nastavení.Synchronizace_Nastavení.PřihlašovacíÚdaje.UserName = Přečti(sekce, "Jméno");
+		string heslo = Přečti(sekce, "Heslo");
 		try
 		{
 			if (!string.IsNullOrWhiteSpace(heslo))
@@ -424,8 +424,8 @@ internal class Nastavení : ICloneable
 		{
 			StatickéMetody.ZpracováníVýjimky("Chyba při načítání hesla k FTP:\n" + ex.Message);
 		}
-		nastavení.Synchronizace_Nastavení.Složka = Přečti(sekce, "");
-		nastavení.Synchronizace_Nastavení.PasivníRežim = Přečti(sekce, "") == bool.TrueString;
+		nastavení.Synchronizace_Nastavení.Složka = Přečti(sekce, "Složka");
+		nastavení.Synchronizace_Nastavení.PasivníRežim = Přečti(sekce, "PasivníRežim") == bool.TrueString;
 		return nastavení;
 	}
 
