@@ -2097,6 +2097,7 @@ namespace RSS_čtečka.Okna
                     WindowState = WindowState.Minimized;
             }
 
+            skrytéPoložky.IsChecked = nastavení.Menu_SkrytéPoložky;
             tabulkaKanálů.Items.Clear();
             foreach (Kanál kanál in kanály.OrderBy(k => k.Titulek))
             {
