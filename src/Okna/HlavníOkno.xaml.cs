@@ -1920,6 +1920,8 @@ namespace RSS_čtečka.Okna
                     AktualizujSeznamKanálů();
                     VyberKanál(kanál);
                 }
+
+                Ulož(kanál);
             }
 
             return obrácenáData;
@@ -1989,6 +1991,7 @@ namespace RSS_čtečka.Okna
 
             this.nastavení = data;
             nastavení.Ulož();
+            OvěřeníMenuSynchronizace();
 
             časovač.Interval = new TimeSpan(nastavení.Kanály_IntervalHod, nastavení.Kanály_IntervalMin, 0);
             if (nastavení.Kanály_AutoAktualizace != časovač.IsEnabled)

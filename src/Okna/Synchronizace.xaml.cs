@@ -208,6 +208,8 @@ namespace RSS_čtečka.Okna
         /// </summary>
         private void ProveďSynchronizaci_Download()
         {
+            Kanály.Clear();
+
             try
             {
                 //Získání chyb
@@ -374,6 +376,7 @@ namespace RSS_čtečka.Okna
                 požadavek.Method = WebRequestMethods.Ftp.MakeDirectory;
                 požadavek.KeepAlive = true;
                 požadavek.Credentials = nastavení.PřihlašovacíÚdaje;
+                požadavek.UsePassive = nastavení.PasivníRežim;
 
                 using (var reakce = (FtpWebResponse)požadavek.GetResponse())
                 { };
@@ -410,6 +413,7 @@ namespace RSS_čtečka.Okna
             požadavek.Method = WebRequestMethods.Ftp.DeleteFile;
             požadavek.KeepAlive = true;
             požadavek.Credentials = nastavení.PřihlašovacíÚdaje;
+            požadavek.UsePassive = nastavení.PasivníRežim;
 
             using (var reakce = (FtpWebResponse)požadavek.GetResponse())
             { };
@@ -436,6 +440,7 @@ namespace RSS_čtečka.Okna
             požadavek.KeepAlive = true;
             požadavek.UseBinary = false;
             požadavek.Credentials = nastavení.PřihlašovacíÚdaje;
+            požadavek.UsePassive = nastavení.PasivníRežim;
             požadavek.ContentLength = byty.Length;
 
             using (var proud = požadavek.GetRequestStream())
@@ -457,6 +462,7 @@ namespace RSS_čtečka.Okna
             požadavek.KeepAlive = true;
             požadavek.UseBinary = false;
             požadavek.Credentials = nastavení.PřihlašovacíÚdaje;
+            požadavek.UsePassive = nastavení.PasivníRežim;
 
             using (var reakce = (FtpWebResponse)požadavek.GetResponse())
             using (var proud = reakce.GetResponseStream())
@@ -489,6 +495,7 @@ namespace RSS_čtečka.Okna
             požadavek.KeepAlive = true;
             požadavek.UseBinary = false;
             požadavek.Credentials = nastavení.PřihlašovacíÚdaje;
+            požadavek.UsePassive = nastavení.PasivníRežim;
 
             return (FtpWebResponse)požadavek.GetResponse();
         }

@@ -21,6 +21,8 @@ public class NastaveníSynchronizace : ICloneable
 
 	public NastaveníSynchronizace Clone()
 	{
-		return (NastaveníSynchronizace)MemberwiseClone();
+		NastaveníSynchronizace nastavení = (NastaveníSynchronizace)MemberwiseClone();
+		nastavení.PřihlašovacíÚdaje = new NetworkCredential(PřihlašovacíÚdaje.UserName, PřihlašovacíÚdaje.Password);
+		return nastavení;
 	}
 }
