@@ -34,6 +34,16 @@ namespace RSS_čtečka.Tests
         }
 
         [Fact]
+        public void ZáznamJinéhoProgramuSePřeskočí()
+        {
+            Program program = Připrav("<Program Name=\"Jiný\" v1=\"9\" v2=\"0\" v3=\"0\" url=\"http://jiny/\"/>" +
+                "<Program Name=\"RssCtecka\" v1=\"1\" v2=\"3\" v3=\"0\" url=\"http://nova/\"/>", 1, 2, 0);
+
+            Assert.True(program.ExistujeNováVerze());
+            Assert.Equal("http://nova/", program.UrlNovéVerze);
+        }
+
+        [Fact]
         public void StejnáVerzeNeníNová()
         {
             Program program = Připrav("<Program Name=\"RssCtecka\" v1=\"1\" v2=\"2\" v3=\"0\" url=\"http://nova/\"/>", 1, 2, 0);

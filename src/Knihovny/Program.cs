@@ -67,8 +67,11 @@ namespace Knihovny
             using (XmlReader xmlR = XmlReader.Create(url))
             {
                 bool existuje = false;
-                while (xmlR.ReadToFollowing("Program") && xmlR.GetAttribute("Name") == kódovéOznačení)
+                while (xmlR.ReadToFollowing("Program"))
                 {
+                    // Entries of other programs are skipped until the matching one is found.
+                    if (xmlR.GetAttribute("Name") != kódovéOznačení)
+                        continue;
                     // byte.Parse throws if an attribute is missing or lies outside 0 to 255.
                     verzeNaUrl[0] = byte.Parse(xmlR.GetAttribute("v1"));
                     verzeNaUrl[1] = byte.Parse(xmlR.GetAttribute("v2"));

@@ -536,7 +536,7 @@ namespace RSS_čtečka.Okna
             try
             {
                 Položka položka = tabulkaPoložek.SelectedItem as Položka;
-                if (položka != null && Uri.IsWellFormedUriString(položka.Adresa, UriKind.Absolute))
+                if (položka != null && Uri.IsWellFormedUriString(položka.Adresa, UriKind.Absolute) && StatickéMetody.JeWebováAdresa(položka.Adresa))
                     Process.Start(položka.Adresa);
             }
             catch (Exception ex)
@@ -551,7 +551,8 @@ namespace RSS_čtečka.Okna
             {
                 if (e.Uri != null)
                 {
-                    Process.Start(e.Uri.AbsoluteUri);
+                    if (StatickéMetody.JeWebováAdresa(e.Uri.AbsoluteUri))
+                        Process.Start(e.Uri.AbsoluteUri);
                     e.Cancel = true;
                 }
             }
@@ -696,8 +697,11 @@ namespace RSS_čtečka.Okna
                         }
                         catch (Exception) { }
 
-                        procenta += procento;
-                        aktualizačníVlákno.ReportProgress((int)Math.Round(procenta));
+                        lock (kanály)
+                        {
+                            procenta += procento;
+                            aktualizačníVlákno.ReportProgress((int)Math.Round(procenta));
+                        }
                     }
                 });
                 Thread.Sleep(500);
@@ -1098,7 +1102,7 @@ namespace RSS_čtečka.Okna
                 if (kanály.Count > 0)
                 {
                     foreach (Kanál kanál in tabulkaKanálů.SelectedItems)
-                        if (kanál.Web != null && Uri.IsWellFormedUriString(kanál.Web, UriKind.Absolute))
+                        if (kanál.Web != null && Uri.IsWellFormedUriString(kanál.Web, UriKind.Absolute) && StatickéMetody.JeWebováAdresa(kanál.Web))
                             Process.Start(kanál.Web);
                 }
             }

@@ -163,13 +163,14 @@ namespace RSS_čtečka.Třídy {
                     // the depth limit, or at the end of the document.
                     while (počítadlo < 2 && xml.Depth <= hloubkaKanálu && xml.Read()) {
                         if (xml.IsStartElement("title")) {
-                            string název = xml.ReadElementString();
+                            // ReadString stops at the end tag, so the loop's Read does not skip the next element.
+                            string název = xml.ReadString();
                             if (!string.IsNullOrEmpty(název)) {
                                 Titulek = název;
                             }
                         } else if (xml.IsStartElement("link")) {
                             // Pokud je typ Atom, pak nastavit Web z atributu href, jinak z obsahu
-                            string web = (typ == TypKanálu.Atom ? xml.GetAttribute("href") : xml.ReadElementString());
+                            string web = (typ == TypKanálu.Atom ? xml.GetAttribute("href") : xml.ReadString());
                             if (!string.IsNullOrEmpty(web)) {
                                 this.web = web;
                             }
@@ -888,10 +889,8 @@ namespace RSS_čtečka.Třídy {
                         } else if (typ == TypKanálu.Atom) {
                             informace.Typ = "Atom";
                             informace.Kódování = xml.Encoding.EncodingName;
-                            // An Atom feed without xml:lang sets Jazyk to null. The CultureInfo
-                            // call then throws, and the catch returns the information gathered so
-                            // far.
-                            informace.Jazyk = xml.GetAttribute("xml:lang");
+                            // An Atom feed without xml:lang keeps Jazyk unknown.
+                            informace.Jazyk = xml.GetAttribute("xml:lang") ?? informace.Jazyk;
                             xml.ReadStartElement(); // Feed
                             while (xml.IsStartElement()) {
                                 if (xml.IsStartElement("title")) {

@@ -64,7 +64,7 @@ internal static class StatickéMetody
 		{
 			throw new ArgumentNullException("Řetězec nesmí být prázdný.");
 		}
-		return BitConverter.ToString(new SHA1CryptoServiceProvider().ComputeHash(Encoding.ASCII.GetBytes(vstup))).Replace("-", "").ToLowerInvariant();
+		return BitConverter.ToString(new SHA1CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(vstup))).Replace("-", "").ToLowerInvariant();
 	}
 
 	public static string HashŘetězců(params string[] řetězce)
@@ -74,6 +74,11 @@ internal static class StatickéMetody
 			throw new ArgumentNullException("Musíte zadat alespoň jeden řetězec.");
 		}
 		return SHA1(string.Join("\n", řetězce));
+	}
+
+	public static bool JeWebováAdresa(string adresa)
+	{
+		return Uri.TryCreate(adresa, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeMailto);
 	}
 
 	public static string Zašifruj(string text)
