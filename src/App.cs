@@ -22,20 +22,19 @@ namespace RSS_čtečka
 
 		protected override void OnStartup(StartupEventArgs e)
 		{
-			bool existujeAplikace = true;
-			mutex = new Mutex(true, "{319C74CF-3C96-4DC1-9E5B-10E5E9DA32C3}", out existujeAplikace);
+			mutex = new Mutex(true, "{319C74CF-3C96-4DC1-9E5B-10E5E9DA32C3}", out bool existujeAplikace);
 			if (!existujeAplikace)
 			{
 				mutex = null;
-				StatickéMetody.PostMessage((IntPtr)65535, StatickéMetody.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
+				StatickéMetody.PostMessage((IntPtr)StatickéMetody.HWND_BROADCAST, StatickéMetody.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
 				probíháVypnutí = true;
 				Current.Shutdown();
 			}
 			else
 			{
 				args = e.Args;
-				base.DispatcherUnhandledException += NeošetřenáVýjimka;
-				base.SessionEnding += UkončováníRelace;
+				DispatcherUnhandledException += NeošetřenáVýjimka;
+				SessionEnding += UkončováníRelace;
 				base.OnStartup(e);
 			}
 		}
@@ -71,7 +70,7 @@ namespace RSS_čtečka
 		[DebuggerNonUserCode]
 		public void InitializeComponent()
 		{
-			base.StartupUri = new System.Uri("Okna/HlavníOkno.xaml", System.UriKind.Relative);
+			StartupUri = new Uri("Okna/HlavníOkno.xaml", UriKind.Relative);
 		}
 
 		[STAThread]

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace RSS_čtečka.Třídy;
 
 public class Kategorie

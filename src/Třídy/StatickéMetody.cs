@@ -18,13 +18,13 @@ internal static class StatickéMetody
 
 	public static readonly int WM_SHOWME = RegisterWindowMessage("{2CEC2B02-977B-47DF-8305-FEEC7219AD1B}");
 
-	private static byte[] Čísla = new byte[16]
+	private static byte[] Klíč = new byte[]
 	{
 		0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08,
 		0x09, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F, 0x10
 	};
 
-	private static string[] DnyVTýdnu = new string[7] { "neděle", "pondělí", "úterý", "středa", "čtvrtek", "pátek", "sobota" };
+	private static string[] DnyVTýdnu = new string[] { "neděle", "pondělí", "úterý", "středa", "čtvrtek", "pátek", "sobota" };
 
 	[DllImport("user32")]
 	public static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam);
@@ -86,7 +86,7 @@ internal static class StatickéMetody
 		byte[] bytes = Encoding.Unicode.GetBytes(text);
 		TripleDESCryptoServiceProvider šifra = new TripleDESCryptoServiceProvider
 		{
-			Key = Čísla,
+			Key = Klíč,
 			Mode = CipherMode.ECB,
 			Padding = PaddingMode.PKCS7
 		};
@@ -100,7 +100,7 @@ internal static class StatickéMetody
 		byte[] data = Convert.FromBase64String(text);
 		TripleDESCryptoServiceProvider šifra = new TripleDESCryptoServiceProvider
 		{
-			Key = Čísla,
+			Key = Klíč,
 			Mode = CipherMode.ECB,
 			Padding = PaddingMode.PKCS7
 		};
@@ -158,11 +158,11 @@ internal static class StatickéMetody
 		{
 			return "dnes, " + čas;
 		}
-		if (dnes.AddDays(-1.0) == datum)
+		if (dnes.AddDays(-1) == datum)
 		{
 			return "včera, " + čas;
 		}
-		if (dnes.AddDays(-6.0) <= datum)
+		if (dnes.AddDays(-6) <= datum)
 		{
 			return DnyVTýdnu[(int)datum.DayOfWeek] + ", " + čas;
 		}
@@ -200,7 +200,7 @@ internal static class StatickéMetody
 
 	public static void SetPercent(this ProgressBar progressBar, double procenta)
 	{
-		DoubleAnimation animation = new DoubleAnimation(procenta, TimeSpan.FromMilliseconds(500.0))
+		DoubleAnimation animation = new DoubleAnimation(procenta, TimeSpan.FromMilliseconds(500))
 		{
 			EasingFunction = new SineEase
 			{
