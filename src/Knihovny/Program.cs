@@ -61,7 +61,7 @@ namespace Knihovny
         public bool ExistujeNováVerze()
         {
             byte[] verzeNaUrl = new byte[3];
-            string staženáVerze = string.Empty;
+            string urlStaženéVerze = string.Empty;
             string parseVerze = string.Empty;
             string parseVerzeNaUrl = string.Empty;
             using (XmlReader xmlR = XmlReader.Create(url))
@@ -76,13 +76,13 @@ namespace Knihovny
                     verzeNaUrl[0] = byte.Parse(xmlR.GetAttribute("v1"));
                     verzeNaUrl[1] = byte.Parse(xmlR.GetAttribute("v2"));
                     verzeNaUrl[2] = byte.Parse(xmlR.GetAttribute("v3"));
-                    staženáVerze = xmlR.GetAttribute("url");
+                    urlStaženéVerze = xmlR.GetAttribute("url");
                     // Each part is padded to three digits so that comparing the joined numbers
                     // orders versions part by part. For example, 1.2.10 becomes "001002010"
                     // (1002010) and 1.10.0 becomes "001010000" (1010000), so the second one is
                     // higher.
-                    parseVerze = verzeNaUrl[0].ToString("D3") + verzeNaUrl[1].ToString("D3") + verzeNaUrl[2].ToString("D3");
-                    parseVerzeNaUrl = (verze[0].ToString("D3") + verze[1].ToString("D3") + verze[2].ToString("D3"));
+                    parseVerzeNaUrl = verzeNaUrl[0].ToString("D3") + verzeNaUrl[1].ToString("D3") + verzeNaUrl[2].ToString("D3");
+                    parseVerze = (verze[0].ToString("D3") + verze[1].ToString("D3") + verze[2].ToString("D3"));
                     existuje = true;
                     break;
                 }
@@ -98,12 +98,12 @@ namespace Knihovny
             // The largest joined value, 255255255, still fits in an int, so int.Parse cannot
             // overflow here. A matching entry with an empty or whitespace url attribute never
             // counts as a newer version, whatever its numbers are.
-            if (!string.IsNullOrWhiteSpace(staženáVerze) && (int.Parse(parseVerze) > int.Parse(parseVerzeNaUrl)))
+            if (!string.IsNullOrWhiteSpace(urlStaženéVerze) && (int.Parse(parseVerzeNaUrl) > int.Parse(parseVerze)))
             {
                 // This keeps the array read from the file, so NováVerze is set only when that
                 // version is higher.
                 nováVerze = verzeNaUrl;
-                urlNovéVerze = staženáVerze;
+                urlNovéVerze = urlStaženéVerze;
                 return true;
             }
             return false;
