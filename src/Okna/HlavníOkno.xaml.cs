@@ -691,9 +691,8 @@ namespace RSS_čtečka.Okna
                     {
                         try
                         {
-                            Kanál kan = kanál;
-                            kan.NačtiPoložky(nastavení.Kanály_Timeout);
-                            this.Ulož(kan);
+                            kanál.NačtiPoložky(nastavení.Kanály_Timeout);
+                            this.Ulož(kanál);
                         }
                         catch (Exception) { }
 
@@ -870,7 +869,6 @@ namespace RSS_čtečka.Okna
             {
                 if (tabulkaPoložek.SelectedItem != null)
                 {
-                    Položka položka = tabulkaPoložek.SelectedItem as Položka;
                     OznačitPoložky(StavPoložky.Skryto, (Položka)tabulkaPoložek.SelectedItem);
                     VýběrKanálu(null, null);
                 }

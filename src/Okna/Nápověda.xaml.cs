@@ -1,6 +1,5 @@
     using RSS_čtečka.Třídy;
     using System.Windows;
-    using Nas = RSS_čtečka.Třídy.Nastavení;
 
     namespace RSS_čtečka.Okna
     {
@@ -10,7 +9,7 @@
             {
                 InitializeComponent();
                 Owner = Application.Current.MainWindow;
-                souborSNastavením.Inlines.Add(Nas.JménoSouboru);
+                souborSNastavením.Inlines.Add(Třídy.Nastavení.JménoSouboru);
                 složkaSKanály.Inlines.Add(Kanál.SložkaSKanály);
                 // The numeral 1 only makes the example file name concrete.
                 souborSKanálem.Inlines.Add($"{Kanál.PrefixSouboru}1{Kanál.PříponaSouboru}");

@@ -726,8 +726,8 @@ namespace RSS_čtečka.Třídy {
                         // This is the same age filter as downloading uses: whole days times 24
                         // plus hours, with under one hour meaning keep everything.
                         int hodinyŽivotnostiPoložky = (kanál.ČasStaréPoložky.Days > 0 ? kanál.ČasStaréPoložky.Days * 24 : 0) + kanál.ČasStaréPoložky.Hours;
-                        DateTime časStaréPoložky1 = DateTime.Now.AddHours(-hodinyŽivotnostiPoložky);
-                        if (hodinyŽivotnostiPoložky < 1 || datum > časStaréPoložky1) {
+                        DateTime hraniceStaréPoložky = DateTime.Now.AddHours(-hodinyŽivotnostiPoložky);
+                        if (hodinyŽivotnostiPoložky < 1 || datum > hraniceStaréPoložky) {
                             kanál.PřidejPoložkuDoKolekce(titulekPoložky, adresaPoložky, popis, kategorie, autor, datum, povolenoDatum, id, stav);
                         }
                         // The per-item state is reset, so the values from one Polozka do not carry
@@ -839,13 +839,13 @@ namespace RSS_čtečka.Třídy {
                 }
             }
             // Určit zabrané místo na disku
-            FileInfo textury = new FileInfo(informace.CestaKSouboru);
+            FileInfo soubor = new FileInfo(informace.CestaKSouboru);
             // The size uses decimal units: 1500 bytes gives 1.5 kB, and 2 500 000 bytes gives 2.5
             // MB.
-            double zabranáVelikost = textury.Length / (double)1000;
+            double zabranáVelikost = soubor.Length / 1000.0;
             string měřítko = "kB";
             if (zabranáVelikost >= 1000) {
-                zabranáVelikost /= (double)1000;
+                zabranáVelikost /= 1000;
                 měřítko = "MB";
             }
             zabranáVelikost = Math.Round(zabranáVelikost, 2);

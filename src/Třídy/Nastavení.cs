@@ -374,11 +374,11 @@ internal class Nastavení : ICloneable
 		{
 			nastavení.Kanály_ČasStaréPoložky = čas;
 		}
-		if (nastavení.Kanály_ČasStaréPoložky.TotalMilliseconds > 8.5536E+09)
+		if (nastavení.Kanály_ČasStaréPoložky > new TimeSpan(99, 0, 0, 0))
 		{
 			nastavení.Kanály_ČasStaréPoložky = new TimeSpan(99, 0, 0, 0);
 		}
-		if (nastavení.Kanály_ČasStaréPoložky.TotalMilliseconds < 1.8E+07 && nastavení.Kanály_ČasStaréPoložky.TotalMilliseconds > 0.0)
+		if (nastavení.Kanály_ČasStaréPoložky < new TimeSpan(5, 0, 0) && nastavení.Kanály_ČasStaréPoložky > TimeSpan.Zero)
 		{
 			nastavení.Kanály_ČasStaréPoložky = new TimeSpan(5, 0, 0);
 		}
@@ -441,7 +441,7 @@ internal class Nastavení : ICloneable
 	{
 		string hodnota = new string(' ', 255);
 		GetPrivateProfileString(sekce, klíč, "", hodnota, 255, HlavníOkno.SložkaSDaty + JménoSouboru);
-		return hodnota.Trim(default(char), ' ');
+		return hodnota.Trim('\0', ' ');
 	}
 
 	object ICloneable.Clone()
